@@ -143,7 +143,9 @@ namespace QUAREVAN.Monitor
 
         private void HidePopup()
         {
-            if (_fa == null)
+            // A popup without a window (closed, or not shown yet) has nothing to hide; Mono
+            // refuses to Invoke on it.
+            if ((_fa == null) || !_fa.IsHandleCreated)
                 return;
 
             // The popup belongs to the approval thread, so closing it must run on that thread.
