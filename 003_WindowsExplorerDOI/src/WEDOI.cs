@@ -9,7 +9,7 @@ namespace WindowsExplorer.DOI
     using Shell32;
     using SHDocVw;
     using WindowsExplorerNativeDOI;
-    using Utils;
+    using QUAREVAN.Utils;
     using System.Runtime.CompilerServices;
     
     /// <summary>

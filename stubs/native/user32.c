@@ -61,9 +61,12 @@ int GetClassName(intptr_t hwnd, char *buf, int max)
 {
     const Window *w = find(hwnd);
     if (!w || max <= 0) return 0;
-    strncpy(buf, w->cls, max - 1);
-    buf[max - 1] = 0;
-    return (int)strlen(buf);
+    /* Like Windows, writes the name and its terminator only, never the rest of the buffer. */
+    int n = (int)strlen(w->cls);
+    if (n > max - 1) n = max - 1;
+    memcpy(buf, w->cls, n);
+    buf[n] = 0;
+    return n;
 }
 
 intptr_t GetParent(intptr_t hwnd)
