@@ -2,6 +2,8 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using DOI;
+using Microsoft.Office.Interop.Outlook;
 using WindowsExplorer.DOI;
 
 static class Program
@@ -26,5 +28,35 @@ static class Program
         ExplorerReturnValue selected = explorer.GetSelectedItem(10, 10, (long)desktop);
         Console.WriteLine("GetSelectedItem at 10,10 on the desktop: _type " + selected._type + ", _errCode " + selected._errCode);
         File.Delete(file);
+
+        // The running Outlook (a stand-in): a mail, a recurring appointment and a contact
+        // selected, and a mail open.
+        Application outlook = new Application();
+        MailItem mail = (MailItem)outlook.CreateItem(OlItemType.olMailItem);
+        mail.Subject = "Quarterly report";
+        AppointmentItem meeting = (AppointmentItem)outlook.CreateItem(OlItemType.olAppointmentItem);
+        meeting.Subject = "Weekly meeting";
+        meeting.IsRecurring = true;
+        ContactItem contact = (ContactItem)outlook.CreateItem(OlItemType.olContactItem);
+        contact.FullName = "Ann Example";
+        outlook.ActiveExplorer().AddToSelection(mail);
+        outlook.ActiveExplorer().AddToSelection(meeting);
+        outlook.ActiveExplorer().AddToSelection(contact);
+        MailItem draft = (MailItem)outlook.CreateItem(OlItemType.olMailItem);
+        draft.Display();
+
+        IOutlookDOI doi = new OutlookDataExtractor();
+        Console.WriteLine("SecuritySufficient: " + doi.SecuritySufficient());
+        Console.WriteLine("GetOutlookVersion: " + doi.GetOutlookVersion());
+        Console.WriteLine("ViewSupported: " + doi.ViewSupported());
+        OutlookReturnValue items = doi.GetSelectedItems();
+        Console.WriteLine("GetSelectedItems: _errCode " + items._errCode + ", _objType " + items._objType);
+        Console.WriteLine("  _selectedItems " + items._selectedItems);
+        Console.WriteLine("  _recurringFlag " + items._recurringFlag);
+        Console.WriteLine("AttachmentsSupported: " + doi.AttachmentsSupported());
+        Console.WriteLine("AddAttachment(first saved file): " + doi.AddAttachment(items._selectedItems.Split('|')[0]));
+        Console.WriteLine("AddAttachment(missing.txt): " + doi.AddAttachment("missing.txt"));
+        doi.ClearSelection();
+        Console.WriteLine("After ClearSelection, GetSelectedItems: _errCode " + doi.GetSelectedItems()._errCode);
     }
 }
