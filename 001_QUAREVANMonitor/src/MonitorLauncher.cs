@@ -159,7 +159,7 @@ namespace QUAREVAN.Monitor
 
             try
             {
-                new UdpClient(new IPEndPoint(IPAddress.Loopback, Port)).Close();
+                Listen().Close();
             }
             catch (SocketException)
             {
@@ -255,9 +255,21 @@ namespace QUAREVAN.Monitor
 
         #region Private
 
+        /// <summary>
+        /// A socket on Port that no other may share: a port that another program holds is refused
+        /// (Mono shares UDP ports unless told not to).
+        /// </summary>
+        private UdpClient Listen()
+        {
+            UdpClient udp = new UdpClient(AddressFamily.InterNetwork);
+            udp.ExclusiveAddressUse = true;
+            udp.Client.Bind(new IPEndPoint(IPAddress.Loopback, Port));
+            return udp;
+        }
+
         private void Bind()
         {
-            UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, Port));
+            UdpClient udp = Listen();
             _udp = udp;
 
             Thread receiveThread = new Thread(ReceiveThreadFunc);
