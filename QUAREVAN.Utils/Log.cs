@@ -22,7 +22,7 @@ namespace QUAREVAN.Utils
     /// </summary>
     public static class Log
     {
-        public static readonly String FilePath = Path.Combine(Path.GetTempPath(), "QUAREVAN.log");
+        private static readonly String FilePath = Path.Combine(Path.GetTempPath(), "QUAREVAN.log");
         private static readonly Object _lock = new Object();
 
         public static void Write(String source, String message, LogMessageType type)

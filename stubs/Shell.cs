@@ -1,6 +1,6 @@
-// Stand-in for Explorer's COM interop (SHDocVw and Shell32): only the members that the
-// Explorer DOI calls. Explorer is a host program that does not run here, so ShellWindows
-// lists no windows.
+// Stand-in for Explorer's COM interop (SHDocVw and Shell32) and for the product's native
+// list-view helper (WindowsExplorerNativeDOI): only the members that the Explorer DOI calls.
+// Explorer is a host program that does not run here, so ShellWindows lists no windows.
 using System.Collections;
 
 namespace SHDocVw
