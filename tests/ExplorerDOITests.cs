@@ -40,6 +40,15 @@ public class ExplorerDOITests
     }
 
     [Fact]
+    public void EnoughSpaceComparesWithTheFreeSpaceOfTheDesktopFolder()
+    {
+        Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
+
+        Assert.True(_doi.EnoughSpace(DesktopListView, 1024));
+        Assert.False(_doi.EnoughSpace(DesktopListView, long.MaxValue));
+    }
+
+    [Fact]
     public void NothingAtThePointOnTheDesktopIsFileNotFound()
     {
         ExplorerReturnValue selected = _doi.GetSelectedItem(10, 10, DesktopListView);

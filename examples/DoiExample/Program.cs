@@ -27,6 +27,8 @@ static class Program
         Console.WriteLine("FileExists(missing.txt) on the desktop: " + explorer.FileExists((long)desktop, "missing.txt"));
         ExplorerReturnValue selected = explorer.GetSelectedItem(10, 10, (long)desktop);
         Console.WriteLine("GetSelectedItem at 10,10 on the desktop: _type " + selected._type + ", _errCode " + selected._errCode);
+        Console.WriteLine("EnoughSpace(1 KB) on the desktop: " + explorer.EnoughSpace((long)desktop, 1024));
+        Console.WriteLine("EnoughSpace(long.MaxValue) on the desktop: " + explorer.EnoughSpace((long)desktop, long.MaxValue));
         File.Delete(file);
 
         // The running Outlook (a stand-in): a mail, a recurring appointment and a contact
