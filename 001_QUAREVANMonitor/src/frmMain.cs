@@ -477,6 +477,8 @@ namespace QUAREVAN.Monitor
             }
 
             Utils.Log.Write(LOG_SOURCE, "Application Exiting", LogMessageType.Info);
+            // The tray icon goes before exit: Mono's finalizer of a live icon can keep the process from ending.
+            launcherIcon.Dispose();
             System.Windows.Forms.Application.Exit();
         }
 
