@@ -245,6 +245,28 @@ public class LauncherTests : IClassFixture<LauncherFixture>
     }
 
     [Fact]
+    public void ARequestAfterALauncherResetReplacesThePendingPopup()
+    {
+        using (Shopper first = new Shopper())
+        using (Shopper second = new Shopper())
+        {
+            first.Send("CONNECT 00:00:00:00:00:0A", Launcher.Port);
+            frmApprove earlier = Popup();
+
+            // The launcher is rebuilt, as when its socket fails and can't be bound again.
+            _form.Invoke(new Action(() => typeof(frmMain).GetMethod("_ml_OnLauncherReset", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_form, new object[] { null, EventArgs.Empty })));
+            second.Send("CONNECT 00:00:00:00:00:0B", Launcher.Port);
+            frmApprove popup = (frmApprove)OpenForm(f => (f is frmApprove) && (f != earlier));
+            WaitFor(() => !earlier.Visible);
+
+            Press(popup, "btnYes");
+            Assert.Equal("ACCEPT", second.Answer());
+            Click(_form, "resumeListeningMenuItem");
+            WaitFor(() => !DisconnectShown && (MonitorProcess(second.Port) == 0));
+        }
+    }
+
+    [Fact]
     public void RequirementsFailWhileThePortIsTaken()
     {
         MonitorLauncher second = new MonitorLauncher();

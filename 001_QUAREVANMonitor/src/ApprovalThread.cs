@@ -44,7 +44,11 @@ namespace QUAREVAN.Monitor
         {
             if (_fa != null)
             {
-                _fa.Dispose();
+                // The earlier popup belongs to the earlier approval thread: it is closed there and
+                // that thread ended, its answer going to an instance nobody listens to, not to this
+                // request.
+                _me = new ApprovalThread();
+                CancelApproval();
                 _fa = null;
             }
 
@@ -96,6 +100,8 @@ namespace QUAREVAN.Monitor
         /// </summary>
         private static void ApprovalThreadFunc()
         {
+            DialogResult dr = DialogResult.None;
+
             try
             {
                 _fa.TopLevel = true;
@@ -105,7 +111,7 @@ namespace QUAREVAN.Monitor
 
                 Utils.Log.Write(LOG_SOURCE, "About to show approval dialog.", LogMessageType.Info);
 
-                DialogResult dr = _fa.ShowDialog();
+                dr = _fa.ShowDialog();
 
                 // Any result other than Yes, including a closed window, counts as a rejection.
                 if (dr == DialogResult.Yes)
@@ -133,8 +139,9 @@ namespace QUAREVAN.Monitor
             {
                 Utils.Log.Write(LOG_SOURCE, "Exception @ ApprovalThreadFunc: " + ex.ToString(), LogMessageType.Warning);
 
-                // Raise connection denied delegate
-                if (_me.OnConnectionRejected != null)
+                // Raise connection denied delegate, unless the user answered and a handler of that
+                // answer failed: each request gets one outcome.
+                if ((dr == DialogResult.None) && (_me.OnConnectionRejected != null))
                 {
                     _me.OnConnectionRejected(_me, new EventArgs());
                 }                

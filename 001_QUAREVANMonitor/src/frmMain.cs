@@ -549,7 +549,8 @@ namespace QUAREVAN.Monitor
 
         private void HandleFirstTime()
         {
-            String b = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Quavilor Electronics","PIAInstalled","False").ToString();
+            // GetValue gives null, not the default, while the key itself does not exist yet.
+            String b = (Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Quavilor Electronics","PIAInstalled","False") ?? "False").ToString();
 
             // Throws if the stored registry text is not a boolean.
             Boolean bFirstTime = Convert.ToBoolean(b);
@@ -565,11 +566,10 @@ namespace QUAREVAN.Monitor
                 Process p = new Process();
                 p.StartInfo.FileName = "vs_piaredist.exe";
                 p.StartInfo.Arguments = "/Q";
-                p.Start();
-                // Set after Start; an installer that exits very quickly may finish before the
-                // Exited handler is attached.
+                // Set before Start, so that an installer that exits very quickly is still seen.
                 p.EnableRaisingEvents = true;
                 p.Exited += new EventHandler(p_Exited);
+                p.Start();
             }
         }
 
