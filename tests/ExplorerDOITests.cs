@@ -40,6 +40,27 @@ public class ExplorerDOITests
     }
 
     [Fact]
+    public void SetFileMovesTheUploadIntoTheDesktopFolderOverAFileOfThatName()
+    {
+        string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+        string posted = Path.Combine(desktop, "explorer-doi-posted.txt");
+        string upload = Path.GetTempFileName();
+        Directory.CreateDirectory(desktop);
+        File.WriteAllText(posted, "old");
+        File.WriteAllText(upload, "new");
+        try
+        {
+            Assert.Equal(0, _doi.SetFile(DesktopListView, upload, "explorer-doi-posted.txt"));
+            Assert.Equal("new", File.ReadAllText(posted));
+            Assert.False(File.Exists(upload));
+        }
+        finally
+        {
+            File.Delete(posted);
+        }
+    }
+
+    [Fact]
     public void EnoughSpaceComparesWithTheFreeSpaceOfTheDesktopFolder()
     {
         Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));

@@ -84,7 +84,7 @@ namespace WindowsExplorer.DOI
         #endregion
 
         /// <summary>
-        /// This is the last failure reason set by the helpers, and it keeps its value across calls.
+        /// This is the last failure reason set by the helpers; GetSelectedItem clears it first.
         /// </summary>
         private int _lastError;
         private IWebBrowserApp _wba;
@@ -109,7 +109,7 @@ namespace WindowsExplorer.DOI
 
             bool bFound                                 = false;
 
-            StringBuilder   sbClassName                 = new StringBuilder();
+            StringBuilder   sbClassName                 = new StringBuilder(1024);
             GetClassName((IntPtr)wnd, sbClassName, 1024);
 
             IntPtr hParent                              = GetParent((IntPtr)wnd);
@@ -129,7 +129,11 @@ namespace WindowsExplorer.DOI
             _wnd                                        = wnd;
             _hwnd                                       = (long)hTemp;
 
-            StringBuilder sbHWNDClassName               = new StringBuilder();
+            // The browser and the error of an earlier call are not this window's.
+            _wba                                        = null;
+            _lastError                                  = WE_DOI_NO_ERR;
+
+            StringBuilder sbHWNDClassName               = new StringBuilder(4096);
             GetClassName(hTemp, sbHWNDClassName, 4096);
 
             Log.Write(LOG_SOURCE, @"Windows Explorer DOI. WND Class name: " + sbClassName + ". HWND Class name: " + sbHWNDClassName.ToString()
@@ -149,9 +153,9 @@ namespace WindowsExplorer.DOI
 
                     IWebBrowserApp wba                  = itWebBrowser;
 
-                    // The stored browser object is reused later by GetSelectedFileCount and
-                    // GetDirectUISelectedFiles. When it was not set, those methods fall back to UI
-                    // Automation.
+                    // The stored browser object is reused later in this call by GetSelectedFileCount
+                    // and GetDirectUISelectedFiles. When it was not set, those methods fall back to
+                    // UI Automation.
                     _wba                                = wba;
 
                     if (sbClassName.ToString().ToLower() == @"syslistview32")
@@ -199,7 +203,18 @@ namespace WindowsExplorer.DOI
                     }
                     else if (sbClassName.ToString().ToLower() == @"directuihwnd")
                     {
-                        return GetDirectUIFiles(false, GetXPFolderPath(wba));
+                        evRetValue._title               = GetXPFolderPath(wba);
+
+                        // The same marker check as above: the marker is no folder to look in.
+                        if (evRetValue._title.StartsWith(@"::{"))
+                        {
+                            evRetValue._errCode          = WE_DOI_ERR_UNSUPPORTED_FOLDER;
+                            _lastError                  = WE_DOI_ERR_UNSUPPORTED_FOLDER;
+
+                            return evRetValue;
+                        }
+
+                        return GetDirectUIFiles(false, evRetValue._title);
                     }
                 }
             }
@@ -215,9 +230,9 @@ namespace WindowsExplorer.DOI
             else
             {
                 evRetValue._type                        = -1;                
-                // The error code is whatever the last helper recorded, so it can come from an
-                // earlier call when nothing in this call set it.
-                evRetValue._errCode                     = GetLastError();
+                // The error code is whatever a helper of this call recorded; file not found when
+                // none did.
+                evRetValue._errCode                     = (GetLastError() != WE_DOI_NO_ERR) ? GetLastError() : WE_DOI_ERR_FILE_NOT_FOUND;
             }
 
             return evRetValue;
@@ -263,19 +278,13 @@ namespace WindowsExplorer.DOI
 
             folder += System.IO.Path.GetFileName(originalFileName);
 
-            // An existing file of the same name is deleted before the move, because File.Move
-            // throws if the destination exists. If the move then fails, the old file is already
-            // gone.
-            if (System.IO.File.Exists(folder))
-            {
-                System.IO.File.Delete(folder);
-            }
-
             try
             {
-                // The temporary file is moved, not copied, so after success it no longer exists at
-                // tmpFileName.
-                System.IO.File.Move(tmpFileName, folder);
+                // The temporary file is copied over an existing file of the same name, which stays
+                // as it was if the copy fails, and then removed, so after success it no longer
+                // exists at tmpFileName.
+                System.IO.File.Copy(tmpFileName, folder, true);
+                System.IO.File.Delete(tmpFileName);
             }
             catch (Exception exc)
             {
@@ -790,8 +799,15 @@ namespace WindowsExplorer.DOI
                                     }
 
                                     // The copy shortcut goes to the foreground window. The
-                                    // clipboard is read right afterwards, with no wait in between.
+                                    // clipboard is emptied first, so that an earlier file list is
+                                    // never read as the answer, and Explorer's list is waited for,
+                                    // a second at most.
+                                    System.Windows.Forms.Clipboard.Clear();
                                     QUAREVAN.Utils.KeyboardSimulator.SimulateStandardShortcut(QUAREVAN.Utils.StandardShortcut.Copy);
+                                    for (int i = 0; (i < 20) && !System.Windows.Forms.Clipboard.ContainsFileDropList(); i++)
+                                    {
+                                        System.Threading.Thread.Sleep(50);
+                                    }
 
                                     ExplorerReturnValue evRetValue
                                                                                             = new ExplorerReturnValue();
@@ -831,7 +847,10 @@ namespace WindowsExplorer.DOI
                                             }
                                         }
 
-                                        evRetValue._type            = 1;
+                                        // With no file that can be opened, the error is the one
+                                        // FileAvailable recorded.
+                                        evRetValue._type            = (tRet == string.Empty) ? -1 : 1;
+                                        evRetValue._errCode         = (tRet == string.Empty) ? _lastError : WE_DOI_NO_ERR;
                                         evRetValue._contents        = tRet;
 
                                     }
@@ -883,7 +902,12 @@ namespace WindowsExplorer.DOI
                                         {
                                             itemPattern.AddToSelection();
                                         }
+                                        System.Windows.Forms.Clipboard.Clear();
                                         KeyboardSimulator.SimulateStandardShortcut(StandardShortcut.Copy);
+                                        for (int i = 0; (i < 20) && !System.Windows.Forms.Clipboard.ContainsFileDropList(); i++)
+                                        {
+                                            System.Threading.Thread.Sleep(50);
+                                        }
 
                                         ExplorerReturnValue evRetValue
                                                                     = new ExplorerReturnValue();
@@ -918,7 +942,8 @@ namespace WindowsExplorer.DOI
 
                                             }
 
-                                            evRetValue._type            = 1;
+                                            evRetValue._type            = (tRet == string.Empty) ? -1 : 1;
+                                            evRetValue._errCode         = (tRet == string.Empty) ? _lastError : WE_DOI_NO_ERR;
                                             evRetValue._contents        = tRet;
                                         }
                                         else
@@ -971,7 +996,25 @@ namespace WindowsExplorer.DOI
                 }
 
                 // This is the success path: either the name resolved directly, or extensions are
-                // visible. The file is not checked for existence or access here.
+                // visible. As on the other paths, the item has to be a file that can be opened; a
+                // folder is unsupported.
+                if (!System.IO.File.Exists(sFullFilePath) || !FileAvailable(sFullFilePath))
+                {
+                    if (!System.IO.File.Exists(sFullFilePath))
+                    {
+                        _lastError = System.IO.Directory.Exists(sFullFilePath) ? WE_DOI_ERR_UNSUPPORTED_FOLDER : WE_DOI_ERR_FILE_NOT_FOUND;
+                    }
+
+                    return new ExplorerReturnValue()
+                    {
+                        _type = -1,
+                        _errCode = _lastError,
+                        _contents = string.Empty,
+                        _path = string.Empty,
+                        _title = string.Empty
+                    };
+                }
+
                 ExplorerReturnValue ret         = new ExplorerReturnValue();
 
                 ret._type       = 1;
@@ -1181,9 +1224,9 @@ namespace WindowsExplorer.DOI
                         string fullPath             = sBaseFolder + vp.Current.Value;
                         bool bFound                 = false;
 
-                        // Only when extensions are hidden is the name checked against real files.
-                        // When they are visible, bFound stays false, so the item is reported as
-                        // unsupported and left out.
+                        // When extensions are hidden, the name is matched against real files. When
+                        // they are visible, it is the file's name; an item that is no file, such as
+                        // a folder, is reported as unsupported and left out.
                         if (FileExtensionsHidden())
                         {
                             string [] homeDirFiles  = System.IO.Directory.GetFiles(baseFolder);
@@ -1206,6 +1249,10 @@ namespace WindowsExplorer.DOI
                                     break;
                                 }
                             }
+                        }
+                        else
+                        {
+                            bFound                  = System.IO.File.Exists(fullPath);
                         }
 
                         if (bFound)
@@ -1366,6 +1413,7 @@ namespace WindowsExplorer.DOI
 
                         itemRetrieved.GetDisplayName(Microsoft.WindowsAPICodePack.Shell.ShellNativeMethods.SIGDN.SIGDN_DESKTOPABSOLUTEPARSING, ref pStr);
                         String name        = System.Runtime.InteropServices.Marshal.PtrToStringUni(pStr);
+                        System.Runtime.InteropServices.Marshal.FreeCoTaskMem(pStr);
 
                         // Any item from the recycle bin ends the whole call with an
                         // unsupported-folder result, even if other valid items are selected.
@@ -1631,21 +1679,31 @@ namespace WindowsExplorer.DOI
             System.Security.Principal.WindowsPrincipal principal 
                                                 = new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent());
 
-            System.Security.AccessControl.FileSecurity fs
-                                                = System.IO.File.GetAccessControl(file);
-
-            // Only explicit deny rules naming the current user match. Deny rules on groups the
-            // user belongs to are not considered here.
-            foreach (System.Security.AccessControl.FileSystemAccessRule fsar in fs.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount)))
+            try
             {
-                string userName                 = fsar.IdentityReference.Value;
+                System.Security.AccessControl.FileSecurity fs
+                                                    = System.IO.File.GetAccessControl(file);
 
-                if ((userName == principal.Identity.Name) 
-                    && (fsar.AccessControlType == System.Security.AccessControl.AccessControlType.Deny))
+                // Only explicit deny rules naming the current user match. Deny rules on groups the
+                // user belongs to are not considered here.
+                foreach (System.Security.AccessControl.FileSystemAccessRule fsar in fs.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount)))
                 {
-                    _lastError                  = WE_DOI_ERR_PERMISSION_DENIED;
-                    return false;
+                    string userName                 = fsar.IdentityReference.Value;
+
+                    if ((userName == principal.Identity.Name) 
+                        && (fsar.AccessControlType == System.Security.AccessControl.AccessControlType.Deny))
+                    {
+                        _lastError                  = WE_DOI_ERR_PERMISSION_DENIED;
+                        return false;
+                    }
                 }
+            }
+            catch (Exception e)
+            {
+                // A missing file, or an access list that can't be read, leaves the read open below
+                // to decide.
+                Log.Write(LOG_SOURCE, @"Exception while reading the access rules of file [" + file + @"]: " + e.ToString(), 
+                                                                                                 LogMessageType.VERBOSE_LEVEL_WARN);
             }
 
             try
@@ -1689,19 +1747,28 @@ namespace WindowsExplorer.DOI
             System.Security.Principal.WindowsPrincipal principal 
                                                 = new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent());
 
-            System.Security.AccessControl.DirectorySecurity ds
-                                                = System.IO.Directory.GetAccessControl(path);
-
-            foreach (System.Security.AccessControl.FileSystemAccessRule fsar in ds.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount)))
+            try
             {
-                string userName                 = fsar.IdentityReference.Value;
+                System.Security.AccessControl.DirectorySecurity ds
+                                                    = System.IO.Directory.GetAccessControl(path);
 
-                if ((userName == principal.Identity.Name) 
-                    && (fsar.AccessControlType == System.Security.AccessControl.AccessControlType.Deny))
+                foreach (System.Security.AccessControl.FileSystemAccessRule fsar in ds.GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount)))
                 {
-                    _lastError                  = WE_DOI_ERR_PERMISSION_DENIED;
-                    return false;
+                    string userName                 = fsar.IdentityReference.Value;
+
+                    if ((userName == principal.Identity.Name) 
+                        && (fsar.AccessControlType == System.Security.AccessControl.AccessControlType.Deny))
+                    {
+                        _lastError                  = WE_DOI_ERR_PERMISSION_DENIED;
+                        return false;
+                    }
                 }
+            }
+            catch (Exception e)
+            {
+                // An access list that can't be read holds no deny rule that can be seen.
+                Log.Write(LOG_SOURCE, @"Exception while reading the access rules of folder [" + path + @"]: " + e.ToString(), 
+                                                                                                 LogMessageType.VERBOSE_LEVEL_WARN);
             }
 
             return true;
@@ -1718,7 +1785,7 @@ namespace WindowsExplorer.DOI
             Microsoft.WindowsAPICodePack.Shell.ShellNativeMethods.SFGAO sfgao
                                                     = default(Microsoft.WindowsAPICodePack.Shell.ShellNativeMethods.SFGAO);
 
-            StringBuilder sbClassName               = new StringBuilder();
+            StringBuilder sbClassName               = new StringBuilder(1024);
             GetClassName((IntPtr)wnd, sbClassName, 1024);
 
             IntPtr hParent                          = GetParent((IntPtr)wnd);
@@ -1789,10 +1856,10 @@ namespace WindowsExplorer.DOI
 
                         ppenum.GetCount(ref cls);
 
-                        // A folder is returned from the selection only when at most one item is
-                        // selected and that item is itself a folder. Its absolute parsing name
-                        // becomes the result.
-                        if ((cls == 0) || (cls == 1))
+                        // A folder is returned from the selection only when one item is selected
+                        // and that item is itself a folder. Its absolute parsing name becomes the
+                        // result.
+                        if (cls == 1)
                         {
                             Microsoft.WindowsAPICodePack.Shell.IShellItem itemRetrieved 
                                                     = null;
@@ -1806,6 +1873,7 @@ namespace WindowsExplorer.DOI
                                 itemRetrieved.GetDisplayName(Microsoft.WindowsAPICodePack.Shell.ShellNativeMethods.SIGDN.SIGDN_DESKTOPABSOLUTEPARSING, 
                                                                                                                                 ref pStr);
                                 String name     = System.Runtime.InteropServices.Marshal.PtrToStringUni(pStr);
+                                System.Runtime.InteropServices.Marshal.FreeCoTaskMem(pStr);
 
                                 // Recycle bin paths are rejected, the same as for selected files.
                                 if (name.Contains(@"$Recycle.Bin"))
@@ -1876,11 +1944,18 @@ namespace WindowsExplorer.DOI
                 Log.Write(LOG_SOURCE, @"Exception @ FileExtensionsHidden - Exception: " + exc.ToString(), LogMessageType.VERBOSE_LEVEL_ERROR);
                 return false;
             }
+            finally
+            {
+                if (regKey != null)
+                {
+                    regKey.Close();
+                }
+            }
         }
 
         /// <summary>
-        /// This returns the error recorded by the most recent helper. The value is not cleared
-        /// between calls.
+        /// This returns the error recorded by the most recent helper. GetSelectedItem clears the
+        /// value when it starts.
         /// </summary>
         private int GetLastError()
         {

@@ -29,6 +29,9 @@ static class Program
         Console.WriteLine("GetSelectedItem at 10,10 on the desktop: _type " + selected._type + ", _errCode " + selected._errCode);
         Console.WriteLine("EnoughSpace(1 KB) on the desktop: " + explorer.EnoughSpace((long)desktop, 1024));
         Console.WriteLine("EnoughSpace(long.MaxValue) on the desktop: " + explorer.EnoughSpace((long)desktop, long.MaxValue));
+        string upload = Path.GetTempFileName();
+        File.WriteAllText(upload, "posted");
+        Console.WriteLine("SetFile(an upload as doi-example.txt) on the desktop: " + explorer.SetFile((long)desktop, upload, "doi-example.txt") + ", it now reads: " + File.ReadAllText(file));
         File.Delete(file);
 
         // The running Outlook (a stand-in): a mail, a recurring appointment and a contact
