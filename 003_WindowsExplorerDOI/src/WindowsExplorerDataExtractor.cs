@@ -627,7 +627,7 @@ namespace WindowsExplorer.DOI
             {
                 // _x, _y and _wnd must already be set by GetSelectedItem, because this method
                 // reads the stored values and takes no coordinates of its own.
-                System.Windows.Point p                          = new System.Windows.Point((double)_x, (double)_y);
+                System.Windows.Point p                          = new System.Windows.Point(_x, _y);
 
                 System.Windows.Automation.AutomationElement pointElm
                                                                 = System.Windows.Automation.AutomationElement.FromPoint(p);
@@ -743,7 +743,7 @@ namespace WindowsExplorer.DOI
                     }
                 }
 
-                if (target == (System.Windows.Automation.AutomationElement)null)
+                if (target == null)
                 {
                     _lastError                                  = WE_DOI_ERR_FILE_NOT_FOUND;
                     return new ExplorerReturnValue()
@@ -1150,7 +1150,7 @@ namespace WindowsExplorer.DOI
                 sBaseFolder                     += @"\";
             }
 
-            System.Windows.Point p              = new System.Windows.Point((double)_x, (double)_y);
+            System.Windows.Point p              = new System.Windows.Point(_x, _y);
 
             System.Windows.Automation.AutomationElement pointElm
                                                 = System.Windows.Automation.AutomationElement.FromPoint(p);
@@ -1401,7 +1401,7 @@ namespace WindowsExplorer.DOI
                     // the item is a folder. Folders are skipped and recorded as unsupported.
                     itemRetrieved.GetAttributes(Microsoft.WindowsAPICodePack.Shell.ShellNativeMethods.SFGAO.SFGAO_FOLDER, ref sfgao);
 
-                    if ((int)sfgao == (int)Microsoft.WindowsAPICodePack.Shell.ShellNativeMethods.SFGAO.SFGAO_FOLDER)
+                    if (sfgao == Microsoft.WindowsAPICodePack.Shell.ShellNativeMethods.SFGAO.SFGAO_FOLDER)
                     {
                         _lastError          = WE_DOI_ERR_UNSUPPORTED_FOLDER;
 
@@ -1531,7 +1531,7 @@ namespace WindowsExplorer.DOI
 
         private int GetUIAutomationSelectedFilesCount()
         {
-            System.Windows.Point p              = new System.Windows.Point((double)_x, (double)_y);
+            System.Windows.Point p              = new System.Windows.Point(_x, _y);
 
             System.Windows.Automation.AutomationElement pointElm
                                                 = System.Windows.Automation.AutomationElement.FromPoint(p);
@@ -1575,7 +1575,7 @@ namespace WindowsExplorer.DOI
         /// <returns>-1 on failure, otherwise, the index of the element.</returns>
         private int DeduceFileName(string fileName)
         {
-            System.Windows.Point pointer    = new System.Windows.Point((double)_x, (double)_y);
+            System.Windows.Point pointer    = new System.Windows.Point(_x, _y);
             System.Windows.Automation.AutomationElement hParent
                                             = System.Windows.Automation.AutomationElement.FromHandle((IntPtr)_wnd);
 
@@ -1648,7 +1648,7 @@ namespace WindowsExplorer.DOI
                             {
                                 if (bDetails)
                                 {
-                                    return System.Convert.ToInt32(iRow);
+                                    return iRow;
                                 }
                                 else if (bContent)
                                 {
@@ -1656,7 +1656,7 @@ namespace WindowsExplorer.DOI
                                 }
                                 else
                                 {
-                                    return System.Convert.ToInt32(iColumn);
+                                    return iColumn;
                                 }
                             }
                         }
@@ -1867,7 +1867,7 @@ namespace WindowsExplorer.DOI
 
                             itemRetrieved.GetAttributes(Microsoft.WindowsAPICodePack.Shell.ShellNativeMethods.SFGAO.SFGAO_FOLDER, ref sfgao);
 
-                            if ((int)sfgao == (int)Microsoft.WindowsAPICodePack.Shell.ShellNativeMethods.SFGAO.SFGAO_FOLDER)
+                            if (sfgao == Microsoft.WindowsAPICodePack.Shell.ShellNativeMethods.SFGAO.SFGAO_FOLDER)
                             {
                                 IntPtr pStr     = IntPtr.Zero;
                                 itemRetrieved.GetDisplayName(Microsoft.WindowsAPICodePack.Shell.ShellNativeMethods.SIGDN.SIGDN_DESKTOPABSOLUTEPARSING, 
