@@ -266,7 +266,7 @@ namespace WindowsExplorer.DOI
             // GetFolder returns a path ending in a backslash, so the file name can be appended
             // directly.
             int retCode                             = GetFolder(wnd, ref folder);
-            if (retCode != 0)
+            if (retCode != WE_DOI_NO_ERR)
             {
                 return retCode;
             }
@@ -292,7 +292,7 @@ namespace WindowsExplorer.DOI
                 return WE_DOI_ERR_GENERAL;
             }
 
-            return 0;
+            return WE_DOI_NO_ERR;
         }
 
         [MTAThread]
@@ -301,7 +301,7 @@ namespace WindowsExplorer.DOI
             string folder                           = string.Empty;
 
             int retCode                             = GetFolder(wnd, ref folder);
-            if (retCode != 0)
+            if (retCode != WE_DOI_NO_ERR)
             {
                 return false;
             }
@@ -322,7 +322,7 @@ namespace WindowsExplorer.DOI
             string folder               = string.Empty;
             
             int retCode                 = GetFolder(wnd, ref folder);
-            if (retCode != 0)
+            if (retCode != WE_DOI_NO_ERR)
             {
                 return false;
             }
@@ -360,7 +360,7 @@ namespace WindowsExplorer.DOI
         {
             string folder               = string.Empty;
             int retCode                 = GetFolder(wnd, ref folder);
-            if (retCode != 0)
+            if (retCode != WE_DOI_NO_ERR)
             {
                 return false;
             }
@@ -1018,7 +1018,7 @@ namespace WindowsExplorer.DOI
                 ExplorerReturnValue ret         = new ExplorerReturnValue();
 
                 ret._type       = 1;
-                ret._errCode    = 0;
+                ret._errCode    = WE_DOI_NO_ERR;
                 ret._contents   = sFullFilePath;
                 ret._path       = sFullFilePath;
                 ret._title      = sBaseFolder;
@@ -1309,7 +1309,7 @@ namespace WindowsExplorer.DOI
                 else
                 {
                     evRetValue._type                = 1;
-                    evRetValue._errCode             = 0;
+                    evRetValue._errCode             = WE_DOI_NO_ERR;
                     evRetValue._contents            = sRet;
                     evRetValue._path                = sRet;
                     evRetValue._title               = baseFolder;
