@@ -466,7 +466,7 @@ namespace WindowsExplorer.DOI
         {
             try
             {
-                WindowsExplorerNativeDOI.IWindowsExplorerNative twexeExtractObject 
+                WindowsExplorerNativeDOI.IWindowsExplorerNative nativeExtractObject 
                                                                             = new WindowsExplorerNativeDOI.CWindowsExplorerNativeClass();
 
                 StringBuilder sbString                                      = new StringBuilder(4096);
@@ -489,7 +489,7 @@ namespace WindowsExplorer.DOI
                 {
                     // The fourth argument is 1 for the desktop and 0 for an Explorer window. On
                     // the desktop no base path is passed.
-                    twexeExtractObject.GetSelectedFile(x, y, wnd, 1, string.Empty, ref sPath);
+                    nativeExtractObject.GetSelectedFile(x, y, wnd, 1, string.Empty, ref sPath);
 
                     // "***" is the marker the extractor returns when the point is on a folder.
                     if (sPath.ToLower() == @"***")
@@ -528,7 +528,7 @@ namespace WindowsExplorer.DOI
                 }
                 else if (bExplorer)
                 {
-                    twexeExtractObject.GetSelectedFile(x, y, wnd, 0, basePath, ref sPath);
+                    nativeExtractObject.GetSelectedFile(x, y, wnd, 0, basePath, ref sPath);
                     
                     if (sPath.ToLower() == @"***")
                     {
@@ -706,7 +706,7 @@ namespace WindowsExplorer.DOI
                             new System.Windows.Automation.PropertyCondition(System.Windows.Automation.AutomationElement.ControlTypeProperty, pointElm.Current.ControlType)
                         );
 
-                    bool bNew                                   = false;
+                    bool bAtPoint                               = false;
                     // An item counts as the one under the pointer when the first two runtime-id
                     // parts, the last runtime-id part and the name (ignoring case) all match
                     // pointElm. Two items with the same name in different places therefore differ
@@ -716,7 +716,7 @@ namespace WindowsExplorer.DOI
                         (elm.GetRuntimeId()[elm.GetRuntimeId().Length - 1] == pointElm.GetRuntimeId()[pointElm.GetRuntimeId().Length - 1]) &&
                         (elm.Current.Name.ToLower() == pointElm.Current.Name.ToLower()))
                     {
-                        bNew                                    = true;
+                        bAtPoint                                = true;
                     }
                     else
                     {
@@ -730,13 +730,13 @@ namespace WindowsExplorer.DOI
                                 (el.GetRuntimeId()[el.GetRuntimeId().Length - 1] == pointElm.GetRuntimeId()[pointElm.GetRuntimeId().Length - 1]) &&
                                 (el.Current.Name.ToLower() == pointElm.Current.Name.ToLower()))
                             {
-                                bNew                            = true;
+                                bAtPoint                        = true;
                                 break;
                             }
                         }
                     }
 
-                    if (bNew)
+                    if (bAtPoint)
                     {
                         target                                  = elm;
                         break;
@@ -767,12 +767,12 @@ namespace WindowsExplorer.DOI
                 {
                     if (!System.IO.File.Exists(sFullFilePath))
                     {
-                        bool bExplorer                          = false;
+                        bool bFound                             = false;
                         // This resolves a name without extension to one real file in the folder.
                         // It reports through bMultiNames when several files share that name, and
-                        // through bExplorer when at least one match was seen.
+                        // through bFound when at least one match was seen.
                         sFullFilePath                           
-                            = DeduceFileNameByElementIndex(sBaseFolder, target.Current.AutomationId, sFullFilePath, ref bMultiNames, ref bExplorer);
+                            = DeduceFileNameByElementIndex(sBaseFolder, target.Current.AutomationId, sFullFilePath, ref bMultiNames, ref bFound);
 
                         if (sFullFilePath == string.Empty)
                         {
@@ -887,7 +887,7 @@ namespace WindowsExplorer.DOI
                             {
                                 // No visible file matched the name, so the same clipboard route is
                                 // used to get the real path.
-                                if (!bExplorer)
+                                if (!bFound)
                                 {
                                     try
                                     {
@@ -1229,9 +1229,9 @@ namespace WindowsExplorer.DOI
                         // a folder, is reported as unsupported and left out.
                         if (FileExtensionsHidden())
                         {
-                            string [] homeDirFiles  = System.IO.Directory.GetFiles(baseFolder);
+                            string [] folderFiles   = System.IO.Directory.GetFiles(baseFolder);
 
-                            foreach (string file in homeDirFiles)
+                            foreach (string file in folderFiles)
                             {
                                 string tmp          = System.IO.Path.GetDirectoryName(file).ToLower();
                                 
@@ -1370,11 +1370,11 @@ namespace WindowsExplorer.DOI
             // is handled.
             ifv2.GetSelection(false, ref ppenum);
 
-            uint cls                = 0;
+            uint count              = 0;
 
-            ppenum.GetCount(ref cls);
+            ppenum.GetCount(ref count);
 
-            if ((cls == 1) && (!single))
+            if ((count == 1) && (!single))
             {
                 return new ExplorerReturnValue()
                 {
@@ -1386,12 +1386,12 @@ namespace WindowsExplorer.DOI
                 };
             }
 
-            if (cls >= 1)
+            if (count >= 1)
             {
                 Microsoft.WindowsAPICodePack.Shell.ShellNativeMethods.SFGAO sfgao
                                                     = default(Microsoft.WindowsAPICodePack.Shell.ShellNativeMethods.SFGAO);
 
-                for (uint i = 0; i < cls; i++)
+                for (uint i = 0; i < count; i++)
                 {
                     Microsoft.WindowsAPICodePack.Shell.IShellItem itemRetrieved 
                                                         = null;
@@ -1520,13 +1520,13 @@ namespace WindowsExplorer.DOI
 
             ifv2.GetSelection(false, ref ppenum);
 
-            uint cls                = 0;
+            uint count              = 0;
 
-            ppenum.GetCount(ref cls);
+            ppenum.GetCount(ref count);
 
             // The count is converted from uint. A count above int.MaxValue would make Convert
             // throw.
-            return System.Convert.ToInt32(cls);
+            return System.Convert.ToInt32(count);
         }
 
         private int GetUIAutomationSelectedFilesCount()
@@ -1852,14 +1852,14 @@ namespace WindowsExplorer.DOI
                                                     = null;
                         ifv2.GetSelection(false, ref ppenum);
 
-                        uint cls                    = 0;
+                        uint count                  = 0;
 
-                        ppenum.GetCount(ref cls);
+                        ppenum.GetCount(ref count);
 
                         // A folder is returned from the selection only when one item is selected
                         // and that item is itself a folder. Its absolute parsing name becomes the
                         // result.
-                        if (cls == 1)
+                        if (count == 1)
                         {
                             Microsoft.WindowsAPICodePack.Shell.IShellItem itemRetrieved 
                                                     = null;
