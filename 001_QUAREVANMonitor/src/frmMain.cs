@@ -361,7 +361,7 @@ namespace QUAREVAN.Monitor
                 // in the low word, e.g. x=10, y=20 gives 0x0014000A.
                 for (int x = 0; x < rc.right; x += 5)
                     for (int y = 0; y < rc.bottom; y += 5)
-                        SendMessage(notifyIconHandle, WM_MOUSEMOVE, new IntPtr(0), new IntPtr((y << 16) + x));
+                        SendMessage(notifyIconHandle, WM_MOUSEMOVE, IntPtr.Zero, new IntPtr((y << 16) + x));
 
                 // Sleep for a brief moment and make the icon visible again.
                 Thread.Sleep(30);
@@ -596,8 +596,8 @@ namespace QUAREVAN.Monitor
         {
             if (this.InvokeRequired)
             {
-                ShowResumeListeningCallback rslct = new ShowResumeListeningCallback(ShowResumeListening);
-                this.Invoke(rslct);
+                ShowResumeListeningCallback showResumeListening = new ShowResumeListeningCallback(ShowResumeListening);
+                this.Invoke(showResumeListening);
             }
             else
             {
@@ -609,8 +609,8 @@ namespace QUAREVAN.Monitor
         {
             if (this.InvokeRequired)
             {
-                HideResumeListeningCallback rslct = new HideResumeListeningCallback(HideResumeListening);
-                this.Invoke(rslct);
+                HideResumeListeningCallback hideResumeListening = new HideResumeListeningCallback(HideResumeListening);
+                this.Invoke(hideResumeListening);
             }
             else
             {
