@@ -406,7 +406,7 @@ namespace QUAREVAN.Monitor
         }
 
         /// <summary>
-        /// Handler for when ballon is clicked to dismiss it.
+        /// Handler for when balloon is clicked to dismiss it.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -574,7 +574,7 @@ namespace QUAREVAN.Monitor
         }
 
         #endregion frmMain Event Handlers
-        #region Calllbacks
+        #region Callbacks
 
         private void ShowAbout()
         {
@@ -625,7 +625,7 @@ namespace QUAREVAN.Monitor
         public delegate void HideResumeListeningCallback();
 
 
-        #endregion Calllbacks
+        #endregion Callbacks
     }
 
 }

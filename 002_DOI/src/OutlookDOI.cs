@@ -89,7 +89,7 @@ namespace DOI
         public String fileName;
 
         /// <summary>
-        /// unique index number, thus this instance can be identificied again
+        /// unique index number, thus this instance can be identified again
         /// </summary>
         public int index;
     }

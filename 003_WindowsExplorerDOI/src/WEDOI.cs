@@ -30,7 +30,7 @@ namespace WindowsExplorer.DOI
         public int _errCode;
     }
 
-    /// <summary>  WSH 接口之 IOleServiceProvider。不能重新定义  </summary>
+    /// <summary>  IOleServiceProvider, one of the WSH interfaces. Not to be redefined.  </summary>
     [ComImport,
      Guid("6D5140C1-7436-11CE-8034-00AA006009FA"),
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown),

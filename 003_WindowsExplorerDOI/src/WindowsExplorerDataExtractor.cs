@@ -59,7 +59,7 @@ namespace WindowsExplorer.DOI
         static extern int GetWindowTextLength(IntPtr hWnd);
 
         /// <summary>
-        /// Coies the title bar text of the specified window.
+        /// Copies the title bar text of the specified window.
         /// </summary>
         /// <param name="hWnd">The window handle.</param>
         /// <param name="lpString">The string buffer.</param>
@@ -453,7 +453,7 @@ namespace WindowsExplorer.DOI
         }
 
         /// <summary>
-        /// Returns the files that are currenly pointed to by X and Y on XP.
+        /// Returns the files that are currently pointed to by X and Y on XP.
         /// </summary>
         /// <param name="hwnd">Direct parent window handle</param>
         /// <param name="wnd">Snapped window handle.</param>
